@@ -872,6 +872,11 @@ namespace TuermanagerIII
 			tebo_AKZ_Number.Text = TuerMangagerClass.Instance.AKZNumber;
 		}
 
+		private void setFlashCode()
+		{
+			tebo_FlashCode.Text = TuerMangagerClass.Instance.FlashCode;
+		}
+
 		private void setFreeSpeech()
 		{
 			chebo_Freespeech.Checked = TuerMangagerClass.Instance.FreeSpeech;
@@ -910,6 +915,7 @@ namespace TuermanagerIII
 			setAKZNumber();
 			setSpeechQuit();
 			setRefreshSpeechTime();
+			setFlashCode();
 			setFreeSpeech();
 			setLightCode();
 		}

@@ -916,6 +916,10 @@ namespace TuermanagerIII
 						m_OnStatus(this, e, TuerMangagerClass.Status.DeviceIsDetected);
 					}
 					
+					// Hat der Empfänger eine neue Liste begonnen, ist ihr erstes Kommando schon
+					// gesendet; ohne Liste endet die Erkennung mit AllSend.
+					if (m_strSetKommando.Count > 0)
+						return 1;
 					break;
 				
 				case TuerMangagerClass.Kommando_SWVersion: 
@@ -1062,9 +1066,27 @@ namespace TuermanagerIII
 			settings.DtdProcessing = DtdProcessing.Prohibit;
 			settings.XmlResolver = null;
 			XmlReader reader = XmlReader.Create(file, settings);
-			TuerMangagerClass tempTm = (TuerMangagerClass) xsEncode.Deserialize(reader);
+			TuerMangagerClass tempTm = null;
+			try
+			{
+				tempTm = (TuerMangagerClass) xsEncode.Deserialize(reader);
+			}
+			catch (InvalidOperationException)
+			{
+				// Keine Konfiguration oder ein ungültiger Wert darin
+				_result = 0;
+			}
 			file.Close();
 
+			// Die gelesenen Einstellungen in die gemeinsame Instanz übernehmen
+			if (tempTm != null)
+			{
+				foreach (System.Reflection.PropertyInfo property in typeof(TuerMangagerClass).GetProperties())
+				{
+					if (property.CanWrite)
+						property.SetValue(this, property.GetValue(tempTm, null), null);
+				}
+			}
 			return _result;
 		}
 		
@@ -1194,15 +1216,15 @@ namespace TuermanagerIII
 
 			if ((this.m_Version.first >= 1 && this.m_Version.second >= 1) || this.m_Version.three > 7)
 			{
-				string.Format("{0:s}0{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
+				this.m_strSetKommando.Add(String.Format("{0:s}0{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
 				              System.Convert.ToInt32(this.m_oldLichtCode[0]),
-				              System.Convert.ToInt32(this.m_LichtCode[0]));
-				string.Format("{0:s}1{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
+				              System.Convert.ToInt32(this.m_LichtCode[0])));
+				this.m_strSetKommando.Add(String.Format("{0:s}1{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
 				              System.Convert.ToInt32(this.m_oldLichtCode[1]),
-				              System.Convert.ToInt32(this.m_LichtCode[1]));
-				string.Format("{0:s}2{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
+				              System.Convert.ToInt32(this.m_LichtCode[1])));
+				this.m_strSetKommando.Add(String.Format("{0:s}2{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
 				              System.Convert.ToInt32(this.m_oldLichtCode[2]),
-				              System.Convert.ToInt32(this.m_LichtCode[2]));
+				              System.Convert.ToInt32(this.m_LichtCode[2])));
 			}
 			// SV is the last entry, so the unit is told to store the values only after every
 			// earlier command has been answered with OK.

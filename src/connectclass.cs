@@ -187,7 +187,7 @@ namespace TuermanagerIII
 
         [DllImport("FTD2XX.dll", EntryPoint = "FT_GetDeviceInfoList")]
         private static extern FT_STATUS
-            GetDeviceInfoList([MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct, SizeParamIndex = 1), In, Out]DeviceInformation[] pDest,
+            GetDeviceInfoList([MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Struct), In, Out]DeviceInformation[] pDest,
                              [Out] out UInt32 lpdwNumDevs
                             );
 
@@ -485,7 +485,7 @@ namespace TuermanagerIII
             }
             else
             {
-                if (m_pThreadRead != null && m_pThreadRead.ThreadState == ThreadState.Running)
+                if (m_pThreadRead != null && m_pThreadRead.IsAlive)
                 {
                     m_fContinue = false;
                     m_pThreadRead.Abort();
