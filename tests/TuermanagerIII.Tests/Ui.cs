@@ -31,7 +31,7 @@ namespace TuermanagerIII.Tests
 		/// <summary>Runs on a print preview before it is closed.</summary>
 		public static Action<PrintPreviewDialog> OnPreview;
 
-		private static readonly HashSet<Form> handled = new HashSet<Form>();
+		private static readonly Dictionary<Form, DateTime> handled = new Dictionary<Form, DateTime>();
 
 		static Ui()
 		{
@@ -42,12 +42,18 @@ namespace TuermanagerIII.Tests
 
 		public Ui( String devices = "TM3A0001", bool keepLastUnit = false )
 		{
+			Reset( devices, keepLastUnit );
+			Form = new MainForm();
+			Form.Show();
+			Pump( () => Form.Visible );
+			Pump( 200 );
+		}
+
+		/// <summary>Attaches these units, forgets what was shown and, unless kept, the last unit.</summary>
+		public static void Reset( String devices, bool keepLastUnit = false )
+		{
 			Environment.SetEnvironmentVariable( "FTD2XX_DEVICES", devices );
-			lock( Messages )
-			{
-				Messages.Clear();
-				Dialogs.Clear();
-			}
+			Clear();
 			Answer = DialogResult.Yes;
 			FilePath = null;
 			Serial = devices.Split( ',' )[ 0 ];
@@ -62,15 +68,44 @@ namespace TuermanagerIII.Tests
 					config.Save( ConfigurationSaveMode.Full );
 				}
 			}
-			Form = new MainForm();
-			Form.Show();
-			Pump( () => Form.Visible );
-			Pump( 200 );
+		}
+
+		public static void Clear()
+		{
+			lock( Messages )
+			{
+				Messages.Clear();
+				Dialogs.Clear();
+			}
+		}
+
+		/// <summary>Connects through the toolbar's Connect button and the device dialog.</summary>
+		public void Connect()
+		{
+			Click( "Tobtn_connectClick" );
+			Assert.True( ConnectClass.Instance.Connected );
+		}
+
+		/// <summary>Reads the unit's settings through the menu and waits for the end.</summary>
+		public void Read()
+		{
+			Clear();
+			Click( "MenuItemEdit_settingsClick" );
+			WaitFor( Text( "strTransmissionSuccess" ) );
+			Pump( 300 );
+		}
+
+		public TextBox Box( String name )
+		{
+			return Get<TextBox>( name );
 		}
 
 		public static T Get<T>( object o, String name )
 		{
-			return ( T )o.GetType().GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ).GetValue( o );
+			Type t = o.GetType();
+			while( t.GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ) == null )
+				t = t.BaseType;
+			return ( T )t.GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ).GetValue( o );
 		}
 
 		public T Get<T>( String name )
@@ -82,7 +117,10 @@ namespace TuermanagerIII.Tests
 		{
 			try
 			{
-				return o.GetType().GetMethod( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ).Invoke( o, args );
+				Type t = o.GetType();
+				while( t.GetMethod( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ) == null )
+					t = t.BaseType;
+				return t.GetMethod( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ).Invoke( o, args );
 			}
 			catch( TargetInvocationException e )
 			{
@@ -133,6 +171,12 @@ namespace TuermanagerIII.Tests
 
 		public void Dispose()
 		{
+			Unhook( Form );
+		}
+
+		/// <summary>Takes a closed main window's handlers off the shared instances and closes the connection.</summary>
+		public static void Unhook( MainForm Form )
+		{
 			TuerMangagerClass.Instance.OnStatus -= ( TuerMangagerClass.OnStatusEventHandler )Delegate.CreateDelegate( typeof( TuerMangagerClass.OnStatusEventHandler ), Form, "OnCharlyStatus" );
 			TuerMangagerClass.Instance.OnError -= ( TuerMangagerClass.OnErrorEventHandler )Delegate.CreateDelegate( typeof( TuerMangagerClass.OnErrorEventHandler ), Form, "OnCharlyError" );
 			ConnectClass.Instance.OnWriteError -= ( ConnectClass.OnErrorEventHandler )Delegate.CreateDelegate( typeof( ConnectClass.OnErrorEventHandler ), Form, "OnWriteErrorEvent" );
@@ -158,8 +202,11 @@ namespace TuermanagerIII.Tests
 						}
 						lock( handled )
 						{
-							if( !handled.Add( f ) )
+							// a dialog still open a second after its answer is answered again
+							DateTime last;
+							if( handled.TryGetValue( f, out last ) && ( f.GetType().Name == "MessageBoxForm" || DateTime.Now < last.AddSeconds( 1 ) ) )
 								continue;
+							handled[ f ] = DateTime.Now;
 						}
 						Form form = f;
 						form.BeginInvoke( new MethodInvoker( () => Respond( form ) ) );
@@ -205,7 +252,7 @@ namespace TuermanagerIII.Tests
 				if( owner is FileDialog && FilePath != null )
 				{
 					Get<ComboBox>( owner, "fileNameComboBox" ).Text = FilePath;
-					Get<Button>( owner, "openSaveButton" ).PerformClick();
+					Call( owner, "OnClickOpenSaveButton", owner, EventArgs.Empty );
 				}
 				else if( owner is PrintDialog )
 					Get<Button>( owner, "accept_button" ).PerformClick();
