@@ -494,6 +494,33 @@ namespace TuermanagerIII
 			StringFormat format = new StringFormat();
 			Font PrintFont = new Font( "Arial", 18, FontStyle.Bold | FontStyle.Underline );
 			format.Alignment = StringAlignment.Center;
+			m_printObjList.Add( new object[] { label95.Text, PrintFont, format } );
+
+			//
+			//	Jede Einstellung mit dem Text ihres Labels
+			//
+			StringFormat TextFormat = new StringFormat();
+			Font TextFont = new Font( "Arial", 11 );
+			String[] Zeilen = new String[] {
+				String.Empty,
+				groupBox8.Text,
+				label88.Text + " " + tebo_KlingelNr1.Text,
+				label3.Text + " " + tebo_KlingelNr2.Text,
+				label5.Text + " " + tebo_KlingelNr3.Text,
+				String.Empty,
+				label11.Text + " " + cobo_System.Text,
+				label17.Text + " " + cobo_ReadingTime.Text + " " + label6.Text,
+				label2.Text + " " + cobo_DoorOpenTime.Text + " " + label7.Text,
+				label14.Text + " " + cobo_WahlWaitTime.Text + " " + label8.Text,
+				label18.Text + " " + tebo_DoorCode.Text,
+				label9.Text + " " + tebo_AKZ_Number.Text,
+				label87.Text + " " + tebo_SpeechQuit.Text,
+				label13.Text + " " + tebo_RefreshSpeechTime.Text,
+				label10.Text + " " + tebo_FlashCode.Text,
+				chebo_Freespeech.Text + ( chebo_Freespeech.Checked ? "[x]" : "[ ]" ),
+				label15.Text + " " + teBo_Rel2ein.Text + "   " + label16.Text + " " + teBo_Rel2aus.Text + "   " + label19.Text + " " + teBo_Rel2zeit.Text };
+			foreach( String Zeile in Zeilen )
+				m_printObjList.Add( new object[] { Zeile, TextFont, TextFormat } );
 		}
 
 
@@ -522,7 +549,9 @@ namespace TuermanagerIII
 					break;
 				}
 
-				e.Graphics.DrawString( ( string )m_printObjList[ m_nLineCount ][ 0 ], ( Font )m_printObjList[ m_nLineCount ][ 1 ], Brushes.Black, Position, ( StringFormat )m_printObjList[ m_nLineCount ][ 2 ] );
+				// Zentrierte Zeilen um die Mitte des Druckbereichs
+				PointF Ort = ( ( StringFormat )m_printObjList[ m_nLineCount ][ 2 ] ).Alignment == StringAlignment.Center ? new PointF( rec.Left + rec.Width / 2, Position.Y ) : Position;
+				e.Graphics.DrawString( ( string )m_printObjList[ m_nLineCount ][ 0 ], ( Font )m_printObjList[ m_nLineCount ][ 1 ], Brushes.Black, Ort, ( StringFormat )m_printObjList[ m_nLineCount ][ 2 ] );
 
 				Position.Y += ( MessungSchriftFläche.Height > 0 ) ? MessungSchriftFläche.Height : ( ( Font )m_printObjList[ m_nLineCount ][ 1 ] ).GetHeight( e.Graphics );
 				m_nLineCount++;
@@ -1030,6 +1059,13 @@ namespace TuermanagerIII
 
 		private void SwitchOther( ComponentResourceManager resources )
 		{
+			//
+			//	Komponenten, die keine Controls sind: die Titel der Dialoge
+			//
+			resources.ApplyResources( openFileDialog, "openFileDialog", cInfo );
+			resources.ApplyResources( saveFileDialog, "saveFileDialog", cInfo );
+			resources.ApplyResources( openUpdateFileDialog, "openUpdateFileDialog", cInfo );
+			resources.ApplyResources( printPreviewDialog, "printPreviewDialog", cInfo );
 		}
 
 		private void ApplyRessourcesAllControls( Control control, ComponentResourceManager resManager, CultureInfo cInfo )

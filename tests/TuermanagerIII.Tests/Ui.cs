@@ -28,8 +28,8 @@ namespace TuermanagerIII.Tests
 		public static String FilePath;
 		/// <summary>Unit chosen in the device dialog; null cancels it.</summary>
 		public static String Serial;
-		/// <summary>Runs on a print preview before it is closed.</summary>
-		public static Action<PrintPreviewDialog> OnPreview;
+		/// <summary>Pages of the last print preview.</summary>
+		public static int PreviewPages;
 
 		private static readonly Dictionary<Form, DateTime> handled = new Dictionary<Form, DateTime>();
 
@@ -57,7 +57,7 @@ namespace TuermanagerIII.Tests
 			Answer = DialogResult.Yes;
 			FilePath = null;
 			Serial = devices.Split( ',' )[ 0 ];
-			OnPreview = null;
+			PreviewPages = 0;
 			if( !keepLastUnit )
 			{
 				Configuration config = ConfigurationManager.OpenExeConfiguration( ConfigurationUserLevel.None );
@@ -140,7 +140,7 @@ namespace TuermanagerIII.Tests
 			while( !until() )
 			{
 				if( DateTime.Now > end )
-					throw new TimeoutException( "waited in vain; messages: " + String.Join( " | ", MessagesNow() ) );
+					throw new TimeoutException( "waited in vain; messages: " + String.Join( " | ", MessagesNow() ) + "; dialogs: " + String.Join( " | ", Dialogs.ToArray() ) );
 				Application.DoEvents();
 				Thread.Sleep( 10 );
 			}
@@ -242,8 +242,9 @@ namespace TuermanagerIII.Tests
 			}
 			else if( f is PrintPreviewDialog )
 			{
-				if( OnPreview != null )
-					OnPreview( ( PrintPreviewDialog )f );
+				PrintPreviewControl preview = ( ( PrintPreviewDialog )f ).PrintPreviewControl;
+				Call( preview, "GeneratePreview" );
+				PreviewPages = Get<Array>( preview, "page_infos" ).Length;
 				f.Close();
 			}
 			else if( f.GetType().Name == "DialogForm" )
