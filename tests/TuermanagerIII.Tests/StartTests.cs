@@ -16,6 +16,11 @@ namespace TuermanagerIII.Tests
 		[Fact]
 		public void Start_mit_u_zeigt_das_Updatemenue_ein_falsches_Argument_die_Hilfe()
 		{
+			Ui.OwnThread( Start );
+		}
+
+		static void Start()
+		{
 			Ui.Reset( "TM3A0001" );
 			MainForm.Main( new[] { "-x" } );
 			String help = Assert.Single( Ui.MessagesNow() );
@@ -165,13 +170,16 @@ namespace TuermanagerIII.Tests
 		[Fact]
 		public void Beenden_schliesst_Fenster_und_Verbindung()
 		{
-			using( Ui ui = new Ui() )
+			Ui.OwnThread( () =>
 			{
-				ui.Connect();
-				ui.Click( "BeendenToolStripMenuItemClick" );
-				Ui.Pump( () => !ui.Form.Visible );
-				Assert.False( ConnectClass.Instance.Connected );
-			}
+				using( Ui ui = new Ui() )
+				{
+					ui.Connect();
+					ui.Click( "BeendenToolStripMenuItemClick" );
+					Ui.Pump( () => !ui.Form.Visible );
+					Assert.False( ConnectClass.Instance.Connected );
+				}
+			} );
 		}
 	}
 }

@@ -100,6 +100,21 @@ namespace TuermanagerIII.Tests
 			return Get<TextBox>( name );
 		}
 
+		/// <summary>
+		/// Runs a test that ends the message loop (Application.Run or Exit) on a thread of its own,
+		/// so the quit message it leaves does not end later tests' windows.
+		/// </summary>
+		public static void OwnThread( Action test )
+		{
+			Exception failure = null;
+			Thread thread = new Thread( () => { try { test(); } catch( Exception e ) { failure = e; } } );
+			thread.SetApartmentState( ApartmentState.STA );
+			thread.Start();
+			thread.Join();
+			if( failure != null )
+				throw new Exception( failure.Message, failure );
+		}
+
 		public static T Get<T>( object o, String name )
 		{
 			Type t = o.GetType();
