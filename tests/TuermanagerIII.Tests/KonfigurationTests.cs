@@ -35,6 +35,19 @@ namespace TuermanagerIII.Tests
 		}
 
 		[Fact]
+		public void Geraetedialog_ohne_Auswahl_endet_nicht_mit_OK()
+		{
+			Ui.Reset( "," );
+			using( DeviceDlg dlg = new DeviceDlg() )
+			{
+				Assert.Empty( Ui.Get<ListView>( dlg, "liVi_Devices" ).Items );
+				Ui.Call( dlg, "Button_OKClick", dlg, EventArgs.Empty );
+				Assert.NotEqual( DialogResult.OK, dlg.DialogResult );
+				Assert.Equal( String.Empty, dlg.Serialnumber );
+			}
+		}
+
+		[Fact]
 		public void Beim_Start_wird_der_letzte_Tuermanager_verbunden_und_ausgelesen()
 		{
 			using( Ui ui = new Ui( "TM3A0004" ) )
@@ -205,9 +218,12 @@ namespace TuermanagerIII.Tests
 			using( Ui ui = new Ui( "TM3A0005" ) )
 			{
 				ui.Connect();
+				System.Threading.Thread reader = Ui.Get<System.Threading.Thread>( ConnectClass.Instance, "m_pThreadRead" );
 				Ui.FilePath = bin;
 				ui.Click( "updateToolStripMenuItem_Click" );
 				Assert.Equal( image, File.ReadAllBytes( flash ) );
+				// the read thread was stopped for the bootloader, and only a new one reads afterwards
+				Assert.False( reader.IsAlive );
 				ui.Read();
 				Assert.Single( Ui.MessagesNow() );
 			}
