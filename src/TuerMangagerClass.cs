@@ -1001,8 +1001,8 @@ namespace TuermanagerIII
 				}
 				
 			
-			// Every parsed reply moves on to the next command, whether it set a field or not, so
-			// reading a list walks itself one reply at a time.
+			// Every parsed reply (but a DE reply that began a new list) moves on to the next
+			// command, whether it set a field or not, so reading a list walks itself one reply at a time.
 			if (m_OnStatus != null)
 			{
 				m_OnStatus(this, e, TuerMangagerClass.Status.SendNextKommando);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing.Printing;
 using System.IO;
 using System.Threading;
@@ -128,20 +127,11 @@ namespace TuermanagerIII.Tests
 				ui.Click( "MenuItem_PrintClick" );
 				Ui.Pump( () => Directory.GetFiles( pdfs ).Length > before, 30000 );
 				Ui.Pump( 1000 );
-				String text = PdfText( Directory.GetFiles( pdfs )[ 0 ] );
+				String text = Ui.Output( "pdftotext", "\"" + Directory.GetFiles( pdfs )[ 0 ] + "\" -" );
 				Assert.Contains( "Einstellungen für AB-Adapter", text );
 				Assert.Contains( "Klingeltaster 2 : 0#4711", text );
 				Assert.Contains( "Relais2: ein 41 aus 123 Zeit 42", text );
 			}
-		}
-
-		static String PdfText( String pdf )
-		{
-			ProcessStartInfo start = new ProcessStartInfo( "pdftotext", "\"" + pdf + "\" -" );
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using( Process pdftotext = Process.Start( start ) )
-				return pdftotext.StandardOutput.ReadToEnd();
 		}
 
 		[Fact]

@@ -73,22 +73,13 @@ namespace TuermanagerIII.Tests
 			{
 				try
 				{
-					Ui.Pump( () => Windows().Contains( "\"" + Ui.Text( "strError.Caption" ) + "\"" ), 30000 );
+					Ui.Pump( () => Ui.Output( "xwininfo", "-root -tree" ).Contains( "\"" + Ui.Text( "strError.Caption" ) + "\"" ), 30000 );
 				}
 				finally
 				{
 					program.Kill();
 				}
 			}
-		}
-
-		static String Windows()
-		{
-			ProcessStartInfo start = new ProcessStartInfo( "xwininfo", "-root -tree" );
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using( Process xwininfo = Process.Start( start ) )
-				return xwininfo.StandardOutput.ReadToEnd();
 		}
 
 		[Fact]

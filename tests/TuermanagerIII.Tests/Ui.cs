@@ -115,6 +115,16 @@ namespace TuermanagerIII.Tests
 				throw new Exception( failure.Message, failure );
 		}
 
+		/// <summary>What a command prints.</summary>
+		public static String Output( String command, String arguments )
+		{
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo( command, arguments );
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			using( System.Diagnostics.Process process = System.Diagnostics.Process.Start( start ) )
+				return process.StandardOutput.ReadToEnd();
+		}
+
 		public static T Get<T>( object o, String name )
 		{
 			Type t = o.GetType();
