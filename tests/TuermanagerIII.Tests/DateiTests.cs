@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -139,31 +138,24 @@ namespace TuermanagerIII.Tests
 		{
 			using( Ui ui = new Ui() )
 			{
-				try
-				{
-					ui.Click( "EnglischToolStripMenuItemClick" );
-					Assert.Equal( "File", ui.Get<ToolStripMenuItem>( "dateiToolStripMenuItem" ).Text );
-					Assert.Equal( "Door opener code :", ui.Get<Label>( "label18" ).Text );
-					Assert.Equal( "Read settings", ui.Get<ToolStripButton>( "tobtn_edit_settings" ).ToolTipText );
-					Assert.Equal( "Load update file", ui.Get<OpenFileDialog>( "openUpdateFileDialog" ).Title );
-					Assert.Equal( "TM3  Configurator", ui.Form.Text );
-					ui.Click( "Hlp_DoorCode" );
-					Assert.StartsWith( "Door opener code", ui.Get<RichTextBox>( "ritebo_HlpText" ).Text );
-					Ui.Answer = DialogResult.Cancel;
-					ui.Click( "MenuItemDefault_settingClick" );
-					Assert.Equal( "Put the factory settings into the form?", Ui.MessagesNow()[ 0 ] );
+				ui.Click( "EnglischToolStripMenuItemClick" );
+				Assert.Equal( "File", ui.Get<ToolStripMenuItem>( "dateiToolStripMenuItem" ).Text );
+				Assert.Equal( "Door opener code :", ui.Get<Label>( "label18" ).Text );
+				Assert.Equal( "Read settings", ui.Get<ToolStripButton>( "tobtn_edit_settings" ).ToolTipText );
+				Assert.Equal( "Load update file", ui.Get<OpenFileDialog>( "openUpdateFileDialog" ).Title );
+				Assert.Equal( "TM3  Configurator", ui.Form.Text );
+				ui.Click( "Hlp_DoorCode" );
+				Assert.StartsWith( "Door opener code", ui.Get<RichTextBox>( "ritebo_HlpText" ).Text );
+				Ui.Answer = DialogResult.Cancel;
+				ui.Click( "MenuItemDefault_settingClick" );
+				Assert.Equal( "Put the factory settings into the form?", Ui.MessagesNow()[ 0 ] );
 
-					ui.Click( "DeutschToolStripMenuItemClick" );
-					Assert.Equal( "Datei", ui.Get<ToolStripMenuItem>( "dateiToolStripMenuItem" ).Text );
-					Assert.Equal( "Türöffnercode :", ui.Get<Label>( "label18" ).Text );
-					Assert.Equal( "Updatedatei laden", ui.Get<OpenFileDialog>( "openUpdateFileDialog" ).Title );
-					ui.Click( "Hlp_DoorCode" );
-					Assert.StartsWith( "Türöffnercode", ui.Get<RichTextBox>( "ritebo_HlpText" ).Text );
-				}
-				finally
-				{
-					Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
-				}
+				ui.Click( "DeutschToolStripMenuItemClick" );
+				Assert.Equal( "Datei", ui.Get<ToolStripMenuItem>( "dateiToolStripMenuItem" ).Text );
+				Assert.Equal( "Türöffnercode :", ui.Get<Label>( "label18" ).Text );
+				Assert.Equal( "Updatedatei laden", ui.Get<OpenFileDialog>( "openUpdateFileDialog" ).Title );
+				ui.Click( "Hlp_DoorCode" );
+				Assert.StartsWith( "Türöffnercode", ui.Get<RichTextBox>( "ritebo_HlpText" ).Text );
 			}
 		}
 	}

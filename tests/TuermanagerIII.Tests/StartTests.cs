@@ -69,6 +69,7 @@ namespace TuermanagerIII.Tests
 			start.WorkingDirectory = dir;
 			start.UseShellExecute = false;
 			start.EnvironmentVariables.Remove( "LD_LIBRARY_PATH" );
+			start.EnvironmentVariables[ "LANG" ] = "C";
 			using( Process program = Process.Start( start ) )
 			{
 				try

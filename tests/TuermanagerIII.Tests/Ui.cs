@@ -53,6 +53,9 @@ namespace TuermanagerIII.Tests
 		public static void Reset( String devices, bool keepLastUnit = false )
 		{
 			Environment.SetEnvironmentVariable( "FTD2XX_DEVICES", devices );
+			// the neutral (German) texts, whatever the machine's language
+			System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
+			Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
 			Clear();
 			Answer = DialogResult.Yes;
 			FilePath = null;
@@ -121,6 +124,7 @@ namespace TuermanagerIII.Tests
 			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo( command, arguments );
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
+			start.StandardOutputEncoding = System.Text.Encoding.UTF8;
 			using( System.Diagnostics.Process process = System.Diagnostics.Process.Start( start ) )
 				return process.StandardOutput.ReadToEnd();
 		}
@@ -191,7 +195,7 @@ namespace TuermanagerIII.Tests
 
 		public static String Text( String name )
 		{
-			return new System.Resources.ResourceManager( "TuermanagerIII.strressourcen", typeof( MainForm ).Assembly ).GetString( name );
+			return new System.Resources.ResourceManager( "TuermanagerIII.strressourcen", typeof( MainForm ).Assembly ).GetString( name, System.Globalization.CultureInfo.InvariantCulture );
 		}
 
 		public void Dispose()
