@@ -9,7 +9,7 @@
  * unplugged: what is written to it is lost and it answers nothing.
  *
  * Each unit keeps its settings and answers the text commands of TuerMangagerClass, each reply
- * ended by ';': DE, VS, VH, queries "XX?;" and set commands (answered OK, or ERROR for an unknown
+ * ended by ';' and arriving byte by byte as over a 9600 baud line: DE, VS, VH, queries "XX?;" and set commands (answered OK, or ERROR for an unknown
  * command or a wrong old code in DC and LN). GU enters the bootloader (binary commands p P S a A W
  * X); X leaves it and writes the flash to the file named by FTD2XX_FLASH, if set.
  */
@@ -42,6 +42,7 @@ struct unit {
 	unsigned char cmd[140];
 	int ncmd;
 	unsigned char queue[QUEUE_SIZE];
+	double arrives[QUEUE_SIZE];
 	int nqueue;
 	double announce_at;
 	unsigned char flash[FLASH_SIZE];
@@ -121,12 +122,28 @@ static struct setting *find(struct unit *u, const char *key)
 	return NULL;
 }
 
+/* Queues a reply; its bytes arrive one by one as over a 9600 baud line (about 1 ms each). */
 static void put(struct unit *u, const void *data, int n)
 {
+	double t = u->nqueue ? u->arrives[u->nqueue - 1] : 0;
+	if (t < now())
+		t = now();
 	if (u->nqueue + n > QUEUE_SIZE)
 		n = QUEUE_SIZE - u->nqueue;
 	memcpy(u->queue + u->nqueue, data, n);
+	for (int i = 0; i < n; i++)
+		u->arrives[u->nqueue + i] = t += 1.0 / 960;
 	u->nqueue += n;
+}
+
+/* The bytes of the queue that have arrived by now. */
+static int arrived(struct unit *u)
+{
+	int n = 0;
+	double t = now();
+	while (n < u->nqueue && u->arrives[n] <= t)
+		n++;
+	return n;
 }
 
 static void reply(struct unit *u, const char *a, const char *b)
@@ -392,7 +409,7 @@ int FT_GetQueueStatus(uint32_t h, uint32_t *rx)
 {
 	pthread_mutex_lock(&lock);
 	struct unit *u = handle_unit(h);
-	*rx = u && is_listed(u->serial) ? u->nqueue : 0;
+	*rx = u && is_listed(u->serial) ? arrived(u) : 0;
 	pthread_mutex_unlock(&lock);
 	return u ? FT_OK : FT_INVALID_HANDLE;
 }
@@ -403,9 +420,12 @@ int FT_Read(uint32_t h, void *buf, uint32_t want, uint32_t *got)
 	struct unit *u = handle_unit(h);
 	uint32_t n = 0;
 	if (u && is_listed(u->serial)) {
-		n = want < (uint32_t)u->nqueue ? want : (uint32_t)u->nqueue;
+		n = arrived(u);
+		if (want < n)
+			n = want;
 		memcpy(buf, u->queue, n);
 		memmove(u->queue, u->queue + n, u->nqueue - n);
+		memmove(u->arrives, u->arrives + n, (u->nqueue - n) * sizeof(double));
 		u->nqueue -= n;
 	}
 	*got = n;
