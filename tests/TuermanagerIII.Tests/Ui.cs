@@ -221,7 +221,7 @@ namespace TuermanagerIII.Tests
 				Thread.Sleep( 30 );
 				try
 				{
-					foreach( Form f in new List<Form>( Application.OpenForms.Cast() ) )
+					foreach( Form f in new List<Form>( System.Linq.Enumerable.Cast<Form>( Application.OpenForms ) ) )
 					{
 						if( !f.Visible || f is MainForm )
 						{
@@ -291,15 +291,6 @@ namespace TuermanagerIII.Tests
 			}
 			else
 				f.DialogResult = DialogResult.OK;
-		}
-	}
-
-	static class FormsExtension
-	{
-		public static IEnumerable<Form> Cast( this FormCollection forms )
-		{
-			foreach( Form f in forms )
-				yield return f;
 		}
 	}
 }
