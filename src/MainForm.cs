@@ -347,8 +347,8 @@ namespace TuermanagerIII
 				{
 					if( DeviceAuswahlDlg() )
 					{
-						openDevice();
-						readKonfig();
+						if( openDevice() )
+							readKonfig();
 					}
 				}
 			}
@@ -1200,7 +1200,7 @@ namespace TuermanagerIII
 
 		#endregion
 		#region Update
-		private void set_addr( UInt16 addr )
+		private int set_addr( UInt16 addr )
 		{
 			Byte[] cmd = new Byte[ 3 ];
 			// addr-set
@@ -1208,7 +1208,7 @@ namespace TuermanagerIII
 			cmd[ 1 ] = ( Byte )( ( addr >> 8 ) & 0xFF );
 			cmd[ 2 ] = ( Byte )( addr & 0xFF );
 			ConnectClass.Instance.Write( cmd );
-			wait_for_sequenz( '\r', 3000, "set addr" );
+			return wait_for_sequenz( '\r', 3000, "set addr" );
 		}
 
 		private Int32 connect_chip()
@@ -1241,6 +1241,7 @@ namespace TuermanagerIII
 			} while( m_WaitUpdateTime );
 			/* check for autoincrement */
 			ConnectClass.Instance.Write( "a" );
+			UpdateTimerAufziehen( 2000 );
 			Byte[] autoInc = new Byte[ 10 ];
 			i = 0;
 			do
@@ -1321,7 +1322,8 @@ namespace TuermanagerIII
 			cmd[ 2 ] = 0x80;
 			cmd[ 3 ] = 0x46;
 			// initial set addr  
-			set_addr( i );
+			if( set_addr( i ) == 0 )
+				return 0;
 			try
 			{
 				fs = File.OpenRead( fname );
@@ -1333,11 +1335,16 @@ namespace TuermanagerIII
 			}
 			try
 			{
-				pg = br.ReadBytes( 28672 );
+				// eine kürzere Datei füllt nur den Anfang, der Rest bleibt 0
+				br.ReadBytes( 28672 ).CopyTo( pg, 0 );
 			}
 			catch
 			{
 				return 0;
+			}
+			finally
+			{
+				br.Close();
 			}
 
 			setProgressBar( 0xE0, true );
@@ -1347,16 +1354,19 @@ namespace TuermanagerIII
 				Array.Copy( pg, ( Int32 )i, arr, 0, 128 );
 				ConnectClass.Instance.Write( cmd );
 				ConnectClass.Instance.Write( arr );
-				wait_for_sequenz( '\r', 3000, "write byte" );
+				if( wait_for_sequenz( '\r', 3000, "write byte" ) == 0 )
+					break;
 				i += 128;
 				if( !m_bAutoIncement )
 				{ /* reset address pointers after 128 words */
-					set_addr( i );
+					if( set_addr( i ) == 0 )
+						break;
 				}
 				setFortschritt();
 			}
 			setProgressBar( 0xE0, false );
-			return i;
+			// 0, wenn der Chip eine Seite oder Adresse nicht quittiert hat
+			return ( i < 28672 ) ? 0 : i;
 		}
 	
 		/// <summary>
@@ -1448,8 +1458,11 @@ namespace TuermanagerIII
 				}
 				if( connect_chip() != 0 )
 				{
-					avr_paged_write_flash( m_strUpdatefile );
-					ConnectClass.Instance.Write( "X" );
+					// nur ein geschriebener Flash verlässt den Bootloader
+					if( avr_paged_write_flash( m_strUpdatefile ) != 0 )
+						ConnectClass.Instance.Write( "X" );
+					else
+						MessageBox.Show( "Fehler bei Update!" );
 					ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, true );
 				}
 			}

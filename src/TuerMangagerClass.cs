@@ -874,6 +874,12 @@ namespace TuermanagerIII
 			
 			if (strAntwort == "OK")
 			{
+				// Ein übernommener Code ist beim nächsten Senden der alte Code
+				string strKommando = getLastKommando();
+				if (strKommando.StartsWith(TuerMangagerClass.Kommando_DoorCode))
+					m_oldDoorCode = m_DoorCode;
+				if (strKommando.StartsWith(TuerMangagerClass.Kommando_LichtRelais))
+					m_oldLichtCode[strKommando[2] - '0'] = m_LichtCode[strKommando[2] - '0'];
 				if (m_OnStatus != null)
 				{
 					// OK answers a set command; the status lets the form move its progress on
@@ -1103,9 +1109,14 @@ namespace TuermanagerIII
 			
 			// Serializes the shared instance, which is this object whenever it was obtained
 			// through Instance.
-			xsEncode.Serialize(file, TuerMangagerClass.instance);
-			
-			file.Close();
+			try
+			{
+				xsEncode.Serialize(file, TuerMangagerClass.instance);
+			}
+			finally
+			{
+				file.Close();
+			}
 		}
 		
 		/// <summary>
@@ -1168,7 +1179,7 @@ namespace TuermanagerIII
 			// Uses the version from the last DE reply: 1.1 or higher, or a third number above 7,
 			// adds the three light queries, giving 21 entries instead of 18; before any DE reply
 			// the version fields are 0, so the light queries are left out.
-			if ((this.m_Version.first >= 1 && this.m_Version.second >= 1) || this.m_Version.three > 7)
+			if (this.m_Version.first > 1 || (this.m_Version.first == 1 && this.m_Version.second >= 1) || this.m_Version.three > 7)
 			{
 				m_strSetKommando.Add(String.Format("{0:s}0?;", TuerMangagerClass.Kommando_LichtRelais));
 				m_strSetKommando.Add(String.Format("{0:s}1?;", TuerMangagerClass.Kommando_LichtRelais));
@@ -1214,7 +1225,7 @@ namespace TuermanagerIII
 			this.m_strSetKommando.Add(String.Format("{0:s}{1:s3};", TuerMangagerClass.Kommando_FlashSign, this.m_FlashCode));
 			this.m_strSetKommando.Add(String.Format("{0:s}{1:d};", TuerMangagerClass.Kommando_FreeSpeech, System.Convert.ToInt32(this.m_FreeSpeech)));
 
-			if ((this.m_Version.first >= 1 && this.m_Version.second >= 1) || this.m_Version.three > 7)
+			if (this.m_Version.first > 1 || (this.m_Version.first == 1 && this.m_Version.second >= 1) || this.m_Version.three > 7)
 			{
 				this.m_strSetKommando.Add(String.Format("{0:s}0{1:d03}{2:d03};", TuerMangagerClass.Kommando_LichtRelais,
 				              System.Convert.ToInt32(this.m_oldLichtCode[0]),

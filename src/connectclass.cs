@@ -417,9 +417,9 @@ namespace TuermanagerIII
             FT_STATUS ftStatus = FT_STATUS.FT_OTHER_ERROR;
             if (m_hPort == 0)
             {
-                //String Encoding to ASCII
+                //String Encoding to ASCII, ended by the 0 up to which the driver reads the serial number
                 ASCIIEncoding ascii = new ASCIIEncoding();
-                byte[] ser = ascii.GetBytes(strSerialNumber);
+                byte[] ser = ascii.GetBytes(strSerialNumber + "\0");
                 unsafe
                 {
                     fixed (byte* serial = ser)
@@ -472,13 +472,21 @@ namespace TuermanagerIII
             if (m_hPort == 0) return false;
 
             ftStatus = FT_SetBaudRate(m_hPort, uiBaudrate);
-            ftStatus = FT_SetDataCharacteristics(m_hPort, byBits, byStopBits, byParity);
+            if (ftStatus == FT_STATUS.FT_OK)
+                ftStatus = FT_SetDataCharacteristics(m_hPort, byBits, byStopBits, byParity);
+            if (ftStatus != FT_STATUS.FT_OK) return false;
             ftStatus = FT_SetFlowControl(m_hPort, usFlowControl, 0, 0);
             ftStatus = FT_Purge(m_hPort, FT_PURGE_RX | FT_PURGE_TX);
             ftStatus = FT_SetTimeouts(m_hPort, 3000, 3000);
 
             if (useThread)
             {
+                // a reader that still runs ends before the new one starts
+                if (m_pThreadRead != null && m_pThreadRead.IsAlive)
+                {
+                    m_pThreadRead.Abort();
+                    m_pThreadRead.Join();
+                }
                 m_fContinue = true;
                 m_pThreadRead = new Thread(new ThreadStart(ReadThread));
                 m_pThreadRead.Start();
@@ -614,6 +622,8 @@ namespace TuermanagerIII
                     }
                     if ((status == FT_STATUS.FT_OK) && (uiRead > 0))
                     {
+                        // only the bytes read, when fewer came than were asked for
+                        Array.Resize(ref cBuffer, (int)uiRead);
                         return cBuffer;
                     }
                 }

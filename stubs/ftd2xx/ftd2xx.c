@@ -357,7 +357,7 @@ int FT_OpenEx(const char *arg, uint32_t flags, uint32_t *handle)
 	if (flags != 1)
 		return FT_INVALID_PARAMETER;
 	for (int i = 0; i < n; i++)
-		if (strncmp(arg, list[i], strlen(list[i])) == 0) {
+		if (strcmp(arg, list[i]) == 0) {
 			pthread_mutex_lock(&lock);
 			struct unit *u = unit_for(list[i]);
 			if (u) {

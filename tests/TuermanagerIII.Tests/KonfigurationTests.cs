@@ -121,17 +121,26 @@ namespace TuermanagerIII.Tests
 				Ui.Pump( 300 );
 				Assert.Single( Ui.MessagesNow() );
 
-				// the old door code is now out of date: the unit refuses DC
+				// sent again: the codes just sent are the old codes now
+				Ui.Clear();
+				ui.Click( "MenuItemSet_configClick" );
+				Ui.WaitFor( Ui.Text( "strTransmissionSuccess" ) );
+				Ui.Pump( 300 );
+				Assert.Single( Ui.MessagesNow() );
+
+				// the code was changed on the unit meanwhile: the unit refuses DC
+				ConnectClass.Instance.Write( "DC456789;" );
+				Ui.Pump( 300 );
 				Ui.Clear();
 				ui.Click( "MenuItemSet_configClick" );
 				Ui.WaitFor( Ui.Text( "strTransmissionFailed" ) );
-				Assert.Equal( "DC123456;\r\n", Ui.MessagesNow()[ 0 ] );
+				Assert.Equal( "DC456456;\r\n", Ui.MessagesNow()[ 0 ] );
 				Ui.Pump( () => ui.Form.Enabled );
 				Ui.Pump( 300 );
 
 				Tm.setDefault();
 				ui.Read();
-				Assert.Equal( "456", ui.Box( "tebo_DoorCode" ).Text );
+				Assert.Equal( "789", ui.Box( "tebo_DoorCode" ).Text );
 				Assert.Equal( "0#7*", ui.Box( "tebo_KlingelNr3" ).Text );
 				Assert.Equal( "12", ui.Box( "tebo_SpeechQuit" ).Text );
 				Assert.Equal( new[] { "61", "60", "62" }, Tm.LichtCode );
@@ -159,6 +168,29 @@ namespace TuermanagerIII.Tests
 			finally
 			{
 				Tm.OnStatus -= handler;
+				ConnectClass.Instance.CloseDevice();
+			}
+		}
+
+		[Fact]
+		public void Nur_ein_Lesethread_und_read_liefert_nur_die_gelesenen_Bytes()
+		{
+			Ui.Reset( "TM3A0001" );
+			try
+			{
+				Assert.True( ConnectClass.Instance.OpenDevice( "TM3A0001" ) );
+				ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, true );
+				System.Threading.Thread first = Ui.Get<System.Threading.Thread>( ConnectClass.Instance, "m_pThreadRead" );
+				ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, true );
+				Assert.False( first.IsAlive );
+
+				ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, false );
+				ConnectClass.Instance.Write( "SV;" );
+				System.Threading.Thread.Sleep( 100 );
+				Assert.Equal( "OK;", helperfunc.ByteArrayToString( ConnectClass.Instance.read( 10 ) ) );
+			}
+			finally
+			{
 				ConnectClass.Instance.CloseDevice();
 			}
 		}
@@ -205,26 +237,73 @@ namespace TuermanagerIII.Tests
 			}
 		}
 
-		[Fact]
-		public void Update_schreibt_die_ganze_bin_Datei_in_den_Flash()
+		/// <summary>A firmware image in the .bin file chosen for the update; the unit writes its flash to the other file.</summary>
+		static byte[] Image( String bin, String flash, int seed )
 		{
-			String bin = Path.Combine( Path.GetTempPath(), "tm3-update.bin" );
-			String flash = Path.Combine( Path.GetTempPath(), "tm3-flash.bin" );
 			byte[] image = new byte[ 28672 ];
-			new Random( 7 ).NextBytes( image );
+			new Random( seed ).NextBytes( image );
 			File.WriteAllBytes( bin, image );
 			File.Delete( flash );
 			Environment.SetEnvironmentVariable( "FTD2XX_FLASH", flash );
+			Ui.FilePath = bin;
+			return image;
+		}
+
+		[Fact]
+		public void Update_schreibt_die_ganze_bin_Datei_in_den_Flash()
+		{
+			String flash = Path.Combine( Path.GetTempPath(), "tm3-flash.bin" );
 			using( Ui ui = new Ui( "TM3A0005" ) )
 			{
+				byte[] image = Image( Path.Combine( Path.GetTempPath(), "tm3-update.bin" ), flash, 7 );
 				ui.Connect();
 				System.Threading.Thread reader = Ui.Get<System.Threading.Thread>( ConnectClass.Instance, "m_pThreadRead" );
-				Ui.FilePath = bin;
 				ui.Click( "updateToolStripMenuItem_Click" );
 				Assert.Equal( image, File.ReadAllBytes( flash ) );
 				// the read thread was stopped for the bootloader, and only a new one reads afterwards
 				Assert.False( reader.IsAlive );
 				ui.Read();
+				Assert.Single( Ui.MessagesNow() );
+
+				// a shorter file fills the start of the flash, the rest with 0
+				byte[] kurz = new byte[ 1000 ];
+				new Random( 8 ).NextBytes( kurz );
+				Ui.FilePath = Path.Combine( Path.GetTempPath(), "tm3-kurz.bin" );
+				File.WriteAllBytes( Ui.FilePath, kurz );
+				ui.Click( "updateToolStripMenuItem_Click" );
+				Array.Clear( image, 0, image.Length );
+				kurz.CopyTo( image, 0 );
+				Assert.Equal( image, File.ReadAllBytes( flash ) );
+			}
+		}
+
+		[Fact]
+		public void Update_endet_mit_Fehler_wenn_der_Chip_nicht_mehr_antwortet()
+		{
+			String flash = Path.Combine( Path.GetTempPath(), "tm3-flash6.bin" );
+			using( Ui ui = new Ui( "TM3A0006" ) )
+			{
+				byte[] image = Image( Path.Combine( Path.GetTempPath(), "tm3-update6.bin" ), flash, 6 );
+				ui.Connect();
+				// the unit is unplugged while the pages are written, and plugged in again after 5 s
+				ToolStripProgressBar progress = ui.Get<ToolStripProgressBar>( "toProBa_Progress" );
+				System.Threading.Thread unplug = new System.Threading.Thread( () =>
+				{
+					DateTime end = DateTime.Now.AddSeconds( 30 );
+					while( progress.Value < 20 && DateTime.Now < end )
+						System.Threading.Thread.Sleep( 1 );
+					Environment.SetEnvironmentVariable( "FTD2XX_DEVICES", "TM3A9999" );
+					System.Threading.Thread.Sleep( 5000 );
+					Environment.SetEnvironmentVariable( "FTD2XX_DEVICES", "TM3A0006" );
+				} );
+				unplug.Start();
+				ui.Click( "updateToolStripMenuItem_Click" );
+				unplug.Join();
+				Assert.Equal( new[] { "Fehler bei Update!" }, Ui.MessagesNow() );
+				// not told to leave the bootloader, the unit takes the update again
+				Assert.False( File.Exists( flash ) );
+				ui.Click( "updateToolStripMenuItem_Click" );
+				Assert.Equal( image, File.ReadAllBytes( flash ) );
 				Assert.Single( Ui.MessagesNow() );
 			}
 		}
