@@ -1120,7 +1120,7 @@ namespace TuermanagerIII
 		}
 		
 		/// <summary>
-		/// Liefert eine leere Fehlerliste und gibt immer true zurück.
+		/// Prüft, ob sich die Codes, die createConfigToSend als Zahlen sendet, als ganze Zahlen lesen lassen.
 		/// </summary>
 		/// <param name="strErrors">Gibt an welche Fehler aufgetreten sind.</param>
 		/// <returns>true wenn Daten alle in Ordnung sind, sonst false</returns>
@@ -1130,6 +1130,18 @@ namespace TuermanagerIII
 
             strErrors = new System.Collections.Generic.List<string>();
 
+			// Ein leeres Feld ließe Convert.ToInt32 beim Erzeugen der Kommandos scheitern
+			string[] strKommandos = new string[] { Kommando_DoorCode, Kommando_SpeechQuit, Kommando_RefreshSpeechTime, Kommando_LichtRelais + "0", Kommando_LichtRelais + "1", Kommando_LichtRelais + "2" };
+			string[] strWerte = new string[] { m_DoorCode, m_SpeechQuitCode, m_RefreshSpeechTime, m_LichtCode[0], m_LichtCode[1], m_LichtCode[2] };
+			int nWert;
+			for (int i = 0; i < strWerte.Length; i++)
+			{
+				if (!int.TryParse(strWerte[i], out nWert))
+				{
+					strErrors.Add(strKommandos[i] + ": " + String.Format(rm.GetString("strValueException"), 0, 999));
+					result = false;
+				}
+			}
 			return result;
 		}
 		

@@ -107,6 +107,12 @@ namespace TuermanagerIII.Tests
 			using( Ui ui = new Ui( "TM3A0003" ) )
 			{
 				ui.Read();
+				// an empty code is no number: nothing is sent, and the code is named
+				ui.Box( "tebo_DoorCode" ).Text = "";
+				Ui.Clear();
+				ui.Click( "MenuItemSet_configClick" );
+				Assert.StartsWith( "DC: " + String.Format( Ui.Text( "strValueException" ), 0, 999 ), Assert.Single( Ui.MessagesNow() ) );
+
 				ui.Box( "tebo_DoorCode" ).Text = "456";
 				ui.Box( "tebo_KlingelNr3" ).Text = "0#7*";
 				ui.Box( "tebo_SpeechQuit" ).Text = "12";
