@@ -1130,7 +1130,7 @@ namespace TuermanagerIII
 
             strErrors = new System.Collections.Generic.List<string>();
 
-			// Ein leeres Feld ließe Convert.ToInt32 beim Erzeugen der Kommandos scheitern
+			// Ein Feld ohne ganze Zahl (etwa ein leeres) ließe Convert.ToInt32 in createConfigToSend scheitern
 			string[] strKommandos = new string[] { Kommando_DoorCode, Kommando_SpeechQuit, Kommando_RefreshSpeechTime, Kommando_LichtRelais + "0", Kommando_LichtRelais + "1", Kommando_LichtRelais + "2" };
 			string[] strWerte = new string[] { m_DoorCode, m_SpeechQuitCode, m_RefreshSpeechTime, m_LichtCode[0], m_LichtCode[1], m_LichtCode[2] };
 			int nWert;
