@@ -478,10 +478,9 @@ namespace TuermanagerIII
 				if (value < minDoorOpenTime || value > maxDoorOpenTime)
 				{
 					string message = rm.GetString("strValueException");
-					byte temp = minDoorOpenTime;
 					// The localized message is formatted with the lower limit as the first
 					// argument and the upper limit as the second.
-					throw new System.Exception(String.Format(message, temp.ToString(), maxDoorOpenTime.ToString()));
+					throw new System.Exception(String.Format(message, minDoorOpenTime.ToString(), maxDoorOpenTime.ToString()));
 				}
 				this.m_DoorOpenTime = value;
 			}
@@ -503,8 +502,7 @@ namespace TuermanagerIII
 				if (value < minReadingTime || value > maxReadingTime)
 				{
 					string message = rm.GetString("strValueException");
-					byte temp = minReadingTime;
-					throw new System.Exception(String.Format(message, temp.ToString(), maxReadingTime.ToString()));
+					throw new System.Exception(String.Format(message, minReadingTime.ToString(), maxReadingTime.ToString()));
 				}
 				this.m_ReadingTime = value;
 			}
@@ -525,8 +523,7 @@ namespace TuermanagerIII
 				if (value < minWahlWaitTime || value > maxWahlWaitTime)
 				{
 					string message = rm.GetString("strValueException");
-					byte temp = minWahlWaitTime;
-					throw new System.Exception(String.Format(message, temp.ToString(), maxWahlWaitTime.ToString()));
+					throw new System.Exception(String.Format(message, minWahlWaitTime.ToString(), maxWahlWaitTime.ToString()));
 				}
 				this.m_WahlWaitTime = value;
 			}
@@ -843,7 +840,7 @@ namespace TuermanagerIII
 		{
 			// Characters of the reply, used below for the single index digit that follows the
 			// two-letter code.
-			char[] strParts0 = strAntwort.ToCharArray();
+			char[] cAntwort = strAntwort.ToCharArray();
 			int    intcount	= 0;
 			int    intOffset = 0;
 			
@@ -891,7 +888,7 @@ namespace TuermanagerIII
 				// done.
 				intcount = nextConfigSend();
 				
-				if (intcount == - 1)
+				if (intcount == -1)
 				{
 					m_WaitForAnswer = false;
 					if (m_OnStatus != null)
@@ -905,7 +902,7 @@ namespace TuermanagerIII
 			// The first two characters pick the field, and a reply shorter than two characters
 			// throws here; a reply with an unknown code stores nothing but still advances the list
 			// below.
-			string strCommand = strAntwort.Substring(0, (2) - (0));
+			string strCommand = strAntwort.Substring(0, 2);
 			switch (strCommand)
 			{
 				case TuerMangagerClass.Kommando_Device: 
@@ -913,9 +910,9 @@ namespace TuermanagerIII
 					// m_device is the text after DE, and its characters 4-5, 6-7 and 8-9 become
 					// the three version numbers, e.g. device text ABCD010108 gives 1, 1 and 8; the
 					// text needs at least ten characters with digits there, or Convert throws.
-					this.m_Version.first = System.Convert.ToInt16(this.m_device.Substring(4, 6 - 4));
-					this.m_Version.second = System.Convert.ToInt16(this.m_device.Substring(6, 8 - 6));
-					this.m_Version.three = System.Convert.ToInt16(this.m_device.Substring(8, 10 - 8));
+					this.m_Version.first = System.Convert.ToInt16(this.m_device.Substring(4, 2));
+					this.m_Version.second = System.Convert.ToInt16(this.m_device.Substring(6, 2));
+					this.m_Version.three = System.Convert.ToInt16(this.m_device.Substring(8, 2));
 					
 					if (m_OnStatus != null)
 					{
@@ -956,15 +953,15 @@ namespace TuermanagerIII
 				case TuerMangagerClass.Kommando_BellNumber: 
 					// The third character is the 1-based button number and the phone number starts
 					// at the fourth, e.g. BN2123 stores 123 at index 1.
-					intOffset = int.Parse(strParts0[2].ToString()) - 1;
+					intOffset = int.Parse(cAntwort[2].ToString()) - 1;
 					m_BellNumber[intOffset] = strAntwort.Substring(3);
 					break;
 				
 				case TuerMangagerClass.Kommando_UseAKZ: 
 					// Here the digit is 0-based, e.g. UA01 sets m_UseAKZ[0] to true; any fourth
 					// character other than 1 gives false.
-					intOffset = int.Parse(strParts0[2].ToString());
-					m_UseAKZ[intOffset] = strParts0[3].Equals('1');
+					intOffset = int.Parse(cAntwort[2].ToString());
+					m_UseAKZ[intOffset] = cAntwort[3].Equals('1');
 					break;
 				
 				case TuerMangagerClass.Kommando_WahlWaitTime: 
@@ -981,7 +978,7 @@ namespace TuermanagerIII
 				
 				case TuerMangagerClass.Kommando_FreeSpeech: 
 					// The third character decides, e.g. FS1 gives true and FS0 gives false.
-					m_FreeSpeech = strParts0[2].Equals('1');
+					m_FreeSpeech = cAntwort[2].Equals('1');
 					break;
 				
 				case TuerMangagerClass.Kommando_SpeechQuit: 
@@ -998,7 +995,7 @@ namespace TuermanagerIII
 					break;
 				
 				case TuerMangagerClass.Kommando_LichtRelais: 
-					intOffset = int.Parse(strParts0[2].ToString());
+					intOffset = int.Parse(cAntwort[2].ToString());
 					// The digit after LN is 0-based and the code follows it, e.g. LN1040 stores 40
 					// at index 1 and copies it to the old code for index 1.
 					m_LichtCode[intOffset] = System.Convert.ToInt16(strAntwort.Substring(3)).ToString();
@@ -1016,7 +1013,7 @@ namespace TuermanagerIII
 			
 			intcount = nextConfigSend();
 			
-			if (intcount == - 1)
+			if (intcount == -1)
 			{
 				// At the end the flag is cleared, so the timer and later chunks no longer count as
 				// a pending answer.
@@ -1311,7 +1308,7 @@ namespace TuermanagerIII
 			this.m_sendingIndex++;
 			if (this.m_sendingIndex >= this.m_strSetKommando.Count)
 			{
-				return - 1;
+				return -1;
 			}
 			else
 			{
@@ -1328,7 +1325,7 @@ namespace TuermanagerIII
 			// Writes the entry at the current index again, e.g. after ERROR or a timeout, and
 			// returns -1 once the list has been finished.
 			if (this.m_sendingIndex == this.m_strSetKommando.Count)
-				return - 1;
+				return -1;
 			return sendKommand(this.m_strSetKommando[this.m_sendingIndex]);
 		}
 		
