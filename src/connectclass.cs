@@ -423,7 +423,7 @@ namespace TuermanagerIII
                 unsafe
                 {
                     fixed (byte* serial = ser)
-                        ftStatus = (FT_STATUS)FT_OpenEx((void*)serial, flag, ref m_hPort);
+                        ftStatus = FT_OpenEx(serial, flag, ref m_hPort);
                 }
 
                 if (ftStatus != FT_STATUS.FT_OK)
