@@ -711,7 +711,7 @@ namespace TuermanagerIII
 		{
 			if( !ConnectClass.Instance.OpenDevice( m_strSerialNumber ) )
 				return false;
-			if( !ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, true ) )
+			if( !ConnectClass.Instance.setDeviceValues( ConnectClass.FT_BAUD_9600, ConnectClass.FT_BITS_8, ConnectClass.FT_STOP_BITS_1, ConnectClass.FT_PARITY_NONE, ConnectClass.FT_FLOW_NONE, true ) )
 				return false;
 
 			setConnectedUSBinConfig();
@@ -847,22 +847,22 @@ namespace TuermanagerIII
 
 		private void setDoorOpenTime()
 		{
-			cobo_DoorOpenTime.SelectedIndex = ( int )TuerMangagerClass.Instance.DoorOpenTime;
+			cobo_DoorOpenTime.SelectedIndex = TuerMangagerClass.Instance.DoorOpenTime;
 		}
 
 		private void setReadingTime()
 		{
-			cobo_ReadingTime.SelectedIndex = ( int )TuerMangagerClass.Instance.ReadingTime;
+			cobo_ReadingTime.SelectedIndex = TuerMangagerClass.Instance.ReadingTime;
 		}
 
 		private void setWahlWaitTime()
 		{
-			cobo_WahlWaitTime.SelectedIndex = ( int )TuerMangagerClass.Instance.WahlWaitTime;
+			cobo_WahlWaitTime.SelectedIndex = TuerMangagerClass.Instance.WahlWaitTime;
 		}
 
 		private void setUseSystem()
 		{
-			cobo_System.SelectedIndex = (int) TuerMangagerClass.Instance.UseSystem;
+			cobo_System.SelectedIndex = TuerMangagerClass.Instance.UseSystem;
 		}
 
 		private void setDoorCode()
@@ -1285,7 +1285,7 @@ namespace TuermanagerIII
 		private void UpdateTimerAufziehen( uint TimeMS )
 		{
 			m_WaitUpdateTime = true;
-			m_UpdateControlTimer.Change( ( long )TimeMS, -1 );
+			m_UpdateControlTimer.Change( TimeMS, -1 );
 		}
 		#endregion
 
@@ -1351,7 +1351,7 @@ namespace TuermanagerIII
 			while( i < 28672 )
 			{
 				/* write one page of flash memory to AVR */
-				Array.Copy( pg, ( Int32 )i, arr, 0, 128 );
+				Array.Copy( pg, i, arr, 0, 128 );
 				ConnectClass.Instance.Write( cmd );
 				ConnectClass.Instance.Write( arr );
 				if( wait_for_sequenz( '\r', 3000, "write byte" ) == 0 )
@@ -1407,11 +1407,11 @@ namespace TuermanagerIII
 						}
 					}
 				} while( m_WaitUpdateTime );
-				ConnectClass.Instance.setDeviceValues( 38400, 8, 0, 2, 0, false );
+				ConnectClass.Instance.setDeviceValues( ConnectClass.FT_BAUD_38400, ConnectClass.FT_BITS_8, ConnectClass.FT_STOP_BITS_1, ConnectClass.FT_PARITY_EVEN, ConnectClass.FT_FLOW_NONE, false );
 				if( !m_WaitUpdateTime )
 				{
 					System.Threading.Thread.Sleep( 2000 );
-					Int32 n = ConnectClass.Instance.Write( "P" );
+					ConnectClass.Instance.Write( "P" );
 					UpdateTimerAufziehen( 2000 );
 					do
 					{
@@ -1463,7 +1463,7 @@ namespace TuermanagerIII
 						ConnectClass.Instance.Write( "X" );
 					else
 						MessageBox.Show( "Fehler bei Update!" );
-					ConnectClass.Instance.setDeviceValues( 9600, 8, 0, 0, 0, true );
+					ConnectClass.Instance.setDeviceValues( ConnectClass.FT_BAUD_9600, ConnectClass.FT_BITS_8, ConnectClass.FT_STOP_BITS_1, ConnectClass.FT_PARITY_NONE, ConnectClass.FT_FLOW_NONE, true );
 				}
 			}
 		}
