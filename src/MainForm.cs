@@ -882,18 +882,18 @@ namespace TuermanagerIII
 
 		private void setBellNumber()
 		{
-			TextBox[] tbh = new TextBox[] { tebo_KlingelNr1, tebo_KlingelNr2, tebo_KlingelNr3 };
+			TextBox[] bellNumberBoxes = new TextBox[] { tebo_KlingelNr1, tebo_KlingelNr2, tebo_KlingelNr3 };
 
 			for( int i = 0; i < 3; i++ )
-				tbh[ i ].Text = TuerMangagerClass.Instance.BellNumber[ i ];
+				bellNumberBoxes[ i ].Text = TuerMangagerClass.Instance.BellNumber[ i ];
 		}
 
 		private void setUseAKZ()
 		{
-			CheckBox[] bSoh = new CheckBox[] { cheBo_UseAKZ1, cheBo_UseAKZ2, cheBo_UseAKZ3};
+			CheckBox[] useAKZBoxes = new CheckBox[] { cheBo_UseAKZ1, cheBo_UseAKZ2, cheBo_UseAKZ3};
 
 			for( int i = 0; i < 3; i++ )
-				bSoh[ i ].Checked = TuerMangagerClass.Instance.UseAKZ[ i ];
+				useAKZBoxes[ i ].Checked = TuerMangagerClass.Instance.UseAKZ[ i ];
 		}
 
 		private void setAKZNumber()
