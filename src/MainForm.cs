@@ -884,7 +884,7 @@ namespace TuermanagerIII
 		{
 			TextBox[] bellNumberBoxes = new TextBox[] { tebo_KlingelNr1, tebo_KlingelNr2, tebo_KlingelNr3 };
 
-			for( int i = 0; i < 3; i++ )
+			for( int i = 0; i < TuerMangagerClass.MAX_KLINGELTASTER; i++ )
 				bellNumberBoxes[ i ].Text = TuerMangagerClass.Instance.BellNumber[ i ];
 		}
 
@@ -892,7 +892,7 @@ namespace TuermanagerIII
 		{
 			CheckBox[] useAKZBoxes = new CheckBox[] { cheBo_UseAKZ1, cheBo_UseAKZ2, cheBo_UseAKZ3};
 
-			for( int i = 0; i < 3; i++ )
+			for( int i = 0; i < TuerMangagerClass.MAX_KLINGELTASTER; i++ )
 				useAKZBoxes[ i ].Checked = TuerMangagerClass.Instance.UseAKZ[ i ];
 		}
 

@@ -1169,7 +1169,7 @@ namespace TuermanagerIII
 			m_strSetKommando.Add(String.Format("{0:s}?;", TuerMangagerClass.Kommando_DoorOpenTime));
 			m_strSetKommando.Add(String.Format("{0:s}?;", TuerMangagerClass.Kommando_DoorCode));
 			
-			for (int intcount = 0; intcount < 3; intcount++)
+			for (int intcount = 0; intcount < TuerMangagerClass.MAX_KLINGELTASTER; intcount++)
 			{
 				// Each button gets BN with a 1-based number and UA with a 0-based number, e.g.
 				// BN1?; and UA0?; for the first button.
